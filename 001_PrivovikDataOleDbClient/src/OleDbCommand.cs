@@ -50,8 +50,8 @@ namespace Privovik.Data.OleDbClient
 
 
         /// <summary>
-        /// This overload leaves ConnectionString as SetConnectionString set it. The base class
-        /// leaves it empty, so only a subclass override can supply it here.
+        /// This overload leaves ConnectionString as SetConnectionString set it: the first
+        /// connection string of the config file, unless a subclass override supplies another.
         /// </summary>
         public OleDbCommand(string CommandText, CommandType CmdType, params OleDbParameter[] Params)
         {
@@ -103,6 +103,7 @@ namespace Privovik.Data.OleDbClient
 
         public virtual void SetConnectionString()
         {
+            ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings[0].ConnectionString;
         }
 
         #endregion
@@ -572,20 +573,18 @@ namespace Privovik.Data.OleDbClient
 
 
         /// <summary>
-        /// The wrapper is disposed as soon as this returns, and that disposes the connection the
-        /// reader depends on. The returned reader cannot be read after this.
+        /// The wrapper is not disposed here. The connection stays open until the reader is
+        /// closed with CloseConnection, or until the wrapper is finalized.
         /// </summary>
         public static OleDbDataReader ExecuteReader(CommandBehavior behavior, string CommandText, CommandType CmdType, params OleDbParameter[] Params)
         {
-            using (OleDbCommand Comm = new OleDbCommand(CommandText, CmdType, Params))
-                return Comm.ExecuteReader(behavior);
+            return new OleDbCommand(CommandText, CmdType, Params).ExecuteReader(behavior);
         }
 
 
         public static OleDbDataReader ExecuteReader(string CommandText, CommandType CmdType, params OleDbParameter[] Params)
         {
-            using (OleDbCommand Comm = new OleDbCommand(CommandText, CmdType, Params))
-                return Comm.ExecuteReader();
+            return new OleDbCommand(CommandText, CmdType, Params).ExecuteReader();
         }
 
         public static DataSet ExecuteDataSet(string CommandText, CommandType CmdType, params OleDbParameter[] Params)
