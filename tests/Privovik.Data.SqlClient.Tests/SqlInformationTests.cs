@@ -44,7 +44,7 @@ namespace Privovik.Data.SqlClient.Tests
             Assert.Empty(SqlInformation.GetTablesName(null, "nobody"));
             Assert.Equal(new[] { "marker" }, SqlInformation.GetTablesName("privovik_other"));
             Assert.DoesNotContain("synonyms", SqlInformation.GetTablesName());
-            Assert.Equal(SqlInformation.GetTablesName().Length, SqlInformation.GetTables().Rows.Count);
+            Assert.Equal("marker", SqlInformation.GetTables("privovik_other").Rows[0]["TABLE_NAME"]);
             Assert.Equal(new[] { "Basic", "Wares" }, SqlInformation.GetSynonymsName());
         }
 
