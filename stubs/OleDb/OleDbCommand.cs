@@ -7,10 +7,6 @@ namespace System.Data.OleDb
 {
     public sealed class OleDbParameter
     {
-        public OleDbParameter()
-        {
-        }
-
         public OleDbParameter(string name, object value)
         {
             ParameterName = name;
@@ -26,25 +22,10 @@ namespace System.Data.OleDb
     {
         private readonly List<OleDbParameter> objItems = new List<OleDbParameter>();
 
-        public int Count
-        {
-            get { return objItems.Count; }
-        }
-
-        public OleDbParameter this[int index]
-        {
-            get { return objItems[index]; }
-        }
-
         public OleDbParameter Add(OleDbParameter value)
         {
             objItems.Add(value);
             return value;
-        }
-
-        public void Clear()
-        {
-            objItems.Clear();
         }
 
         internal void CopyTo(OdbcParameterCollection objTarget)

@@ -28,7 +28,6 @@ namespace SqlServerStandIn
         private const ushort DONE_COUNT = 0x10;
         private const ushort DONE_ATTN = 0x20;
         private const ushort CMD_SELECT = 0xC1;
-        private const byte TYPE_TINYINT = 0x30;
         private const byte TYPE_INTN = 0x26;
         private const byte TYPE_BITN = 0x68;
         private const byte TYPE_FLTN = 0x6D;
@@ -219,7 +218,7 @@ namespace SqlServerStandIn
             objOut.Write((byte)(objName.Length / 2));
             objOut.Write(objName);
             objOut.Write(new byte[] { 9, 0, 0x13, 0x88 });
-            WriteDatabaseChange(objOut, strLoginDatabase);
+            WriteEnvChange(objOut, 1, Encoding.Unicode.GetBytes(strLoginDatabase), new byte[0], 2);
             WriteEnvChange(objOut, 7, objCollation, new byte[0]);
             WriteDone(objOut, TOKEN_DONE, 0, 0, 0);
         }
@@ -298,7 +297,7 @@ namespace SqlServerStandIn
             {
                 string strDatabase = objUse.Groups["n"].Value.Replace("]]", "]");
                 OpenDatabase(strDatabase);
-                WriteDatabaseChange(objOut, strDatabase);
+                WriteEnvChange(objOut, 1, Encoding.Unicode.GetBytes(strDatabase), new byte[0], 2);
                 WriteDone(objOut, TOKEN_DONE, 0, 0, 0);
                 return;
             }
@@ -799,26 +798,18 @@ namespace SqlServerStandIn
             objOut.Write(Math.Max(lngCount, 0));
         }
 
-        private static void WriteEnvChange(BinaryWriter objOut, byte bytType, byte[] objNew, byte[] objOld)
+        /// <summary>
+        /// The values are B_VARBYTE, or B_VARCHAR when intUnit is 2 (a length in characters).
+        /// </summary>
+        private static void WriteEnvChange(BinaryWriter objOut, byte bytType, byte[] objNew, byte[] objOld, int intUnit = 1)
         {
             objOut.Write((byte)0xE3);
             objOut.Write((ushort)(3 + objNew.Length + objOld.Length));
             objOut.Write(bytType);
-            objOut.Write((byte)objNew.Length);
+            objOut.Write((byte)(objNew.Length / intUnit));
             objOut.Write(objNew);
-            objOut.Write((byte)objOld.Length);
+            objOut.Write((byte)(objOld.Length / intUnit));
             objOut.Write(objOld);
-        }
-
-        private static void WriteDatabaseChange(BinaryWriter objOut, string strDatabase)
-        {
-            byte[] objName = Encoding.Unicode.GetBytes(strDatabase);
-            objOut.Write((byte)0xE3);
-            objOut.Write((ushort)(3 + objName.Length));
-            objOut.Write((byte)1);
-            objOut.Write((byte)strDatabase.Length);
-            objOut.Write(objName);
-            objOut.Write((byte)0);
         }
 
         private static void WriteError(BinaryWriter objOut, string strMessage)
