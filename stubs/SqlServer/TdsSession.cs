@@ -586,8 +586,9 @@ namespace SqlServerStandIn
                 {
                     objColumn.Type = TYPE_INTN;
                     objColumn.Length = 2;
-                    objColumn.Table = objReader.GetColumnSchema()[i].TableOID;
-                    objColumn.Attribute = objReader.GetColumnSchema()[i].ColumnAttributeNumber ?? 0;
+                    Npgsql.Schema.NpgsqlDbColumn objSchema = objReader.GetColumnSchema()[i];
+                    objColumn.Table = objSchema.TableOID;
+                    objColumn.Attribute = objSchema.ColumnAttributeNumber ?? 0;
                 }
                 else if (objType == typeof(int) || objType == typeof(long))
                 {
