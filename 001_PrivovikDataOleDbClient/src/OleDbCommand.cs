@@ -573,18 +573,24 @@ namespace Privovik.Data.OleDbClient
 
 
         /// <summary>
-        /// The wrapper is not disposed here. The connection stays open until the reader is
-        /// closed with CloseConnection, or until the wrapper is finalized.
+        /// The wrapper is neither disposed nor finalized here. The connection stays open until
+        /// the reader is closed with CloseConnection.
         /// </summary>
         public static OleDbDataReader ExecuteReader(CommandBehavior behavior, string CommandText, CommandType CmdType, params OleDbParameter[] Params)
         {
-            return new OleDbCommand(CommandText, CmdType, Params).ExecuteReader(behavior);
+            OleDbCommand Comm = new OleDbCommand(CommandText, CmdType, Params);
+            OleDbDataReader drd = Comm.ExecuteReader(behavior);
+            GC.SuppressFinalize(Comm);
+            return drd;
         }
 
 
         public static OleDbDataReader ExecuteReader(string CommandText, CommandType CmdType, params OleDbParameter[] Params)
         {
-            return new OleDbCommand(CommandText, CmdType, Params).ExecuteReader();
+            OleDbCommand Comm = new OleDbCommand(CommandText, CmdType, Params);
+            OleDbDataReader drd = Comm.ExecuteReader();
+            GC.SuppressFinalize(Comm);
+            return drd;
         }
 
         public static DataSet ExecuteDataSet(string CommandText, CommandType CmdType, params OleDbParameter[] Params)

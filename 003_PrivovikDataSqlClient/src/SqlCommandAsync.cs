@@ -1420,14 +1420,20 @@ namespace Privovik.Data.SqlClient
 
         public static SqlDataReader ExecuteReader(CommandBehavior behavior, string commandText, CommandType cmdType, params SqlParameter[] @params)
         {
-            // The wrapper is not disposed here. The connection stays open until the reader is
-            // closed with CloseConnection, or until the wrapper is finalized.
-            return new SqlCommand(commandText, cmdType, @params).ExecuteReader(behavior);
+            // The wrapper is neither disposed nor finalized here. The connection stays open until
+            // the reader is closed with CloseConnection.
+            SqlCommand objCommand = new SqlCommand(commandText, cmdType, @params);
+            SqlDataReader objReader = objCommand.ExecuteReader(behavior);
+            GC.SuppressFinalize(objCommand);
+            return objReader;
         }
 
         public static SqlDataReader ExecuteReader(string commandText, CommandType cmdType, params SqlParameter[] @params)
         {
-            return new SqlCommand(commandText, cmdType, @params).ExecuteReader();
+            SqlCommand objCommand = new SqlCommand(commandText, cmdType, @params);
+            SqlDataReader objReader = objCommand.ExecuteReader();
+            GC.SuppressFinalize(objCommand);
+            return objReader;
         }
 
         public static DataSet ExecuteDataSet(string commandText, CommandType CmdType, params SqlParameter[] @params)

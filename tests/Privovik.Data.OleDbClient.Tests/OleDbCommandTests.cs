@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.OleDb;
@@ -226,6 +227,22 @@ namespace Privovik.Data.OleDbClient.Tests
             {
                 Assert.Null(objCommand.ExecuteNDateTime());
             }
+        }
+
+        [Fact]
+        public void StaticReaderOutlivesItsWrapper()
+        {
+            List<int> objIds = new List<int>();
+            using (OleDbDataReader objReader = OleDbCommand.ExecuteReader(CommandBehavior.CloseConnection, "SELECT id FROM ole_orders ORDER BY id", CommandType.Text))
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                while (objReader.Read())
+                {
+                    objIds.Add(objReader.GetInt32(0));
+                }
+            }
+            Assert.Equal(new List<int> { 1, 2, 3 }, objIds);
         }
 
         [Fact]

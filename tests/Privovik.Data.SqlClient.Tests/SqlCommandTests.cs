@@ -366,6 +366,22 @@ namespace Privovik.Data.SqlClient.Tests
         }
 
         [Fact]
+        public void StaticReaderOutlivesItsWrapper()
+        {
+            List<int> objIds = new List<int>();
+            using (SqlDataReader objReader = SqlCommand.ExecuteReader(CommandBehavior.CloseConnection, "SELECT [Id] FROM [Orders] ORDER BY [Id]", CommandType.Text))
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+                while (objReader.Read())
+                {
+                    objIds.Add(objReader.GetInt32(0));
+                }
+            }
+            Assert.Equal(new List<int> { 1, 2, 3 }, objIds);
+        }
+
+        [Fact]
         public void SqlErrorSurfacesAsSqlException()
         {
             SqlException objError = Assert.Throws<SqlException>(() => SqlCommand.ExecuteNonQuery("SELECT * FROM [NoSuchTable]", CommandType.Text));
