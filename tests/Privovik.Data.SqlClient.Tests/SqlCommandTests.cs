@@ -48,6 +48,7 @@ namespace Privovik.Data.SqlClient.Tests
         }
     }
 
+    [Collection("Stand-in databases")]
     public class SqlCommandTests : IClassFixture<OrdersFixture>
     {
         #region Helpers

@@ -22,9 +22,18 @@ namespace Privovik.Data.SqlClient.Tests
                 "COMMENT ON COLUMN [Products].[Note] IS 'Free text';" +
                 "INSERT INTO [Products] ([Title]) VALUES ('a'), ('b'), ('c');" +
                 "DELETE FROM sys.synonyms; INSERT INTO sys.synonyms VALUES ('Wares', '[dbo].[Products]'), ('Basic', '[dbo].[Plain]')", CommandType.Text);
+            using (SqlCommand objCommand = new SqlCommand(SqlCommand.ConnectionStringSource.ConfigurationFile, "Other"))
+            {
+                objCommand.CommandText = "CREATE TABLE IF NOT EXISTS [Marker] ([Value] varchar(20))";
+                objCommand.ExecuteNonQuery();
+            }
         }
     }
 
+    /// <summary>
+    /// Shares the stand-in's databases with SqlCommandTests, so the two classes don't run at once.
+    /// </summary>
+    [Collection("Stand-in databases")]
     public class SqlInformationTests : IClassFixture<CatalogFixture>
     {
         [Fact]
