@@ -93,8 +93,8 @@ namespace Privovik.Data.ExcelClient
 
         /// <summary>
         /// Slashes become dashes and backslashes become spaces, while the other characters that
-        /// sheet names cannot hold are dropped. The result is cut to 25 characters, so "Sales - 2"
-        /// keeps its suffix, but a long base name can lose it.
+        /// sheet names cannot hold are dropped. The result is cut to 25 characters; a numbered
+        /// sheet's base name is cut first, so that it keeps its " - 2" suffix.
         /// </summary>
         protected string EscapeSheetName(string SheetName)
         {
@@ -108,13 +108,13 @@ namespace Privovik.Data.ExcelClient
         }
 
         /// <summary>
-        /// Reuses an existing sheet when the raw name is already in the workbook, so a second
+        /// Reuses an existing sheet when the escaped name is already in the workbook, so a second
         /// export with that name writes into the same sheet from row 0.
         /// </summary>
         protected ISheet CreateExportSheetAndHeaderRow(DataTable ExportData, string SheetName, ICellStyle HeaderRowStyle)
         {
             // Check if there is already a sheet w/ the same name
-            int index = Workbook.GetSheetIndex(SheetName);
+            int index = Workbook.GetSheetIndex(EscapeSheetName(SheetName));
             ISheet result;
             if (index < 0)
                 result = Workbook.CreateSheet(EscapeSheetName(SheetName));
@@ -207,8 +207,11 @@ namespace Privovik.Data.ExcelClient
                     i += 1;
                     // The new sheet gets a header in row 0, so data restarts at row 1.
                     RowIndex = 1;
-                    // Create the export sheet with the default name + index
-                    ExportSheet = CreateExportSheetAndHeaderRow(ExportData, SheetName + " - " + i.ToString(), HeaderRowStyle);
+                    // Create the export sheet with the default name + index, the name cut first so
+                    // that the index stays
+                    var suffix = " - " + i.ToString();
+                    var baseName = EscapeSheetName(SheetName);
+                    ExportSheet = CreateExportSheetAndHeaderRow(ExportData, baseName.Substring(0, Math.Min(baseName.Length, MAXIMUM_SHEET_NAME_LENGTH - suffix.Length)) + suffix, HeaderRowStyle);
                 }
                 IRow newRow = ExportSheet.CreateRow(RowIndex);
                 RowIndex += 1;
@@ -285,8 +288,12 @@ namespace Privovik.Data.ExcelClient
             table.Name = tableName;
             var ctTable = table.GetCTTable();
             ctTable.displayName = tableName;
-            // The table id is one more than the number of tables already on the sheet.
-            ctTable.id = Convert.ToUInt32(sheet.GetTables().Count + 1);
+            // The table id is one more than the highest id of the tables already in the workbook.
+            uint maxId = 0;
+            for (int i = 0; i < Workbook.NumberOfSheets; i++)
+                foreach (var other in ((XSSFSheet)Workbook.GetSheetAt(i)).GetTables())
+                    maxId = Math.Max(maxId, other.GetCTTable().id);
+            ctTable.id = maxId + 1;
             // For example, rowTop 0, colLeft 0, rowBottom 10 and colRight 2 give the range A1:C11.
             ctTable.@ref = new AreaReference(new CellReference(rowTop, colLeft), new CellReference(rowBottom, colRight)).FormatAsString();
             ctTable.totalsRowShown = false;
@@ -303,10 +310,10 @@ namespace Privovik.Data.ExcelClient
         public XSSFTable ExportToWorkbookAsTable(DataTable ExportData, string SheetName, bool AutoSizeColumns = true, bool FreezeHeaderRow = true, string tableStyle = null)
         {
             ExportToWorkbook(ExportData, SheetName, AutoSizeColumns, FreezeHeaderRow);
-            // The header sits in row 0, so the last data row is Rows.Count. The right column is
-            // Columns.Count - 1 because columns are zero-based. The sheet name also serves as the
-            // table name.
-            return CreateTable(SheetName, 0, 0, ExportData.Rows.Count, ExportData.Columns.Count - 1, tableStyle);
+            // The header sits in row 0, so the last data row is the count of rows not deleted. The
+            // right column is Columns.Count - 1 because columns are zero-based. The sheet name also
+            // serves as the table name.
+            return CreateTable(SheetName, 0, 0, ExportData.Select().Length, ExportData.Columns.Count - 1, tableStyle);
         }
 
         /// <summary>
@@ -339,8 +346,8 @@ namespace Privovik.Data.ExcelClient
             int RowIndex = 1;
 
             var i = 1;
-            // The reader is used only to walk the rows. Values are read through ExportData.Rows,
-            // at the position the reader has reached.
+            // The reader is used only to walk the rows, and it skips deleted rows. Values are read
+            // through ExportData.Rows, at the position the reader has reached.
             using (var dr = ExportData.CreateDataReader())
             {
                 ICellStyle[] cellStyles = null;
@@ -355,18 +362,24 @@ namespace Privovik.Data.ExcelClient
                     }
                 }
                 // Starts at -1 so the first increment gives index 0, keeping rowIndex in step with
-                // the reader. It is separate from RowIndex, which resets on each new sheet.
+                // the reader, which passes over deleted rows. It is separate from RowIndex, which
+                // resets on each new sheet.
                 var rowIndex = -1;
                 while (dr.Read())
                 {
                     rowIndex += 1;
+                    while (ExportData.Rows[rowIndex].RowState == DataRowState.Deleted)
+                        rowIndex += 1;
                     // Check if we reached the Excel's maximum number of rows; if so, create a new sheet
                     if (RowIndex >= MAXIMUM_XLSX_NUMBER_OF_ROWS || RowIndex >= MAXIMUM_XLS_NUMBER_OF_ROWS && enuFormat == Format.XLS)
                     {
                         i += 1;
                         RowIndex = 1;
-                        // Create the export sheet with the default name + index
-                        ExportSheet = CreateExportSheetAndHeaderRow(ExportData, SheetName + " - " + i.ToString(), HeaderRowStyle);
+                        // Create the export sheet with the default name + index, the name cut first so
+                        // that the index stays
+                        var suffix = " - " + i.ToString();
+                        var baseName = EscapeSheetName(SheetName);
+                        ExportSheet = CreateExportSheetAndHeaderRow(ExportData, baseName.Substring(0, Math.Min(baseName.Length, MAXIMUM_SHEET_NAME_LENGTH - suffix.Length)) + suffix, HeaderRowStyle);
                     }
                     var newRow = ExportSheet.CreateRow(RowIndex);
                     RowIndex += 1;

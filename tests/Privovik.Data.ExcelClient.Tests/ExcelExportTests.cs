@@ -126,6 +126,36 @@ namespace Privovik.Data.ExcelClient.Tests
         }
 
         [Fact]
+        public void TablesOnTwoSheetsGetDistinctIds()
+        {
+            using (ExcelExport objExport = new ExcelExport(ExcelExport.Format.XLSX))
+            {
+                objExport.ExportToWorkbookAsTable(MakeTable(), "Sales");
+                objExport.ExportToWorkbookAsTable(MakeTable(), "More");
+                XSSFWorkbook objBook = (XSSFWorkbook)Reopen(objExport.GetBytes(), ExcelExport.Format.XLSX);
+
+                Assert.NotEqual(((XSSFSheet)objBook.GetSheet("Sales")).GetTables()[0].GetCTTable().id, ((XSSFSheet)objBook.GetSheet("More")).GetTables()[0].GetCTTable().id);
+            }
+        }
+
+        [Fact]
+        public void DeletedRowsAreLeftOut()
+        {
+            DataTable objTable = MakeTable();
+            objTable.AcceptChanges();
+            objTable.Rows[0].Delete();
+            using (ExcelExport objExport = new ExcelExport(ExcelExport.Format.XLSX))
+            {
+                XSSFTable objExcelTable = objExport.ExportToWorkbookAsTable(objTable, "Sales");
+                ISheet objSheet = Reopen(objExport.GetBytes(), ExcelExport.Format.XLSX).GetSheet("Sales");
+
+                Assert.Equal("A1:F2", objExcelTable.GetCTTable().@ref);
+                Assert.Equal(1, objSheet.LastRowNum);
+                Assert.Equal("two", objSheet.GetRow(1).GetCell(5).StringCellValue);
+            }
+        }
+
+        [Fact]
         public void OneCallHelpersGiveBytesThatOpenAgain()
         {
             DataSet objSet = new DataSet();
@@ -176,8 +206,11 @@ namespace Privovik.Data.ExcelClient.Tests
 
         #region Rules
 
-        [Fact]
-        public void RowsPastXlsLimitContinueOnNumberedSheetWithHeader()
+        [Theory]
+        [InlineData(false, "Big", "Big", "Big - 2")]
+        [InlineData(false, "A sheet name of thirty chars", "A sheet name of thirty ch", "A sheet name of thirt - 2")]
+        [InlineData(true, "A sheet name of thirty chars", "A sheet name of thirty ch", "A sheet name of thirt - 2")]
+        public void RowsPastXlsLimitContinueOnNumberedSheetWithHeader(bool blnReader, string strName, string strFirst, string strNext)
         {
             DataTable objTable = new DataTable();
             objTable.Columns.Add("N", typeof(int));
@@ -186,10 +219,11 @@ namespace Privovik.Data.ExcelClient.Tests
                 objTable.Rows.Add(i);
             }
 
-            IWorkbook objBook = Reopen(ExcelExport.ExportToBytes(objTable, "Big", false), ExcelExport.Format.XLS);
+            byte[] objBytes = blnReader ? ExcelExport.ExportToBytes(objTable.CreateDataReader(), strName, false) : ExcelExport.ExportToBytes(objTable, strName, false);
+            IWorkbook objBook = Reopen(objBytes, ExcelExport.Format.XLS);
 
-            Assert.Equal(65499, objBook.GetSheet("Big").LastRowNum);
-            ISheet objNext = objBook.GetSheet("Big - 2");
+            Assert.Equal(65499, objBook.GetSheet(strFirst).LastRowNum);
+            ISheet objNext = objBook.GetSheet(strNext);
             Assert.Equal("N", objNext.GetRow(0).GetCell(0).StringCellValue);
             Assert.Equal(2, objNext.LastRowNum);
             Assert.Equal(65500, objNext.GetRow(2).GetCell(0).NumericCellValue);
