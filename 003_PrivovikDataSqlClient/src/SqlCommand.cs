@@ -14,6 +14,11 @@ namespace Privovik.Data.SqlClient
         /// </summary>
         private SqlTransaction objTransaction = null;
         private System.Data.SqlClient.SqlCommand objCommand = new System.Data.SqlClient.SqlCommand();
+        /// <summary>
+        /// Set by the constructors that wrap a caller's connection and transaction. Dispose and the
+        /// finalizer then leave both to the caller.
+        /// </summary>
+        private bool blnCallerConnection = false;
 
         public enum ConnectionStringSource
         {
@@ -53,22 +58,22 @@ namespace Privovik.Data.SqlClient
                 ConnectionString = connection;
             }
 
-            if (format != null)
+            if (format != null && format.Length > 0)
             {
-                // This always runs, because an omitted params array arrives empty rather than
-                // null. Any literal braces in the connection string must therefore be escaped. For
-                // example, "Server={0};Database={1}" with ("db1", "Sales") gives
-                // "Server=db1;Database=Sales".
+                // This runs only when format arguments are given, and any literal braces in the
+                // connection string must then be escaped. For example, "Server={0};Database={1}"
+                // with ("db1", "Sales") gives "Server=db1;Database=Sales".
                 ConnectionString = string.Format(ConnectionString, format);
             }
         }
 
         public SqlCommand(SqlConnection connection, SqlTransaction transaction, string commandText, CommandType cmdType)
         {
-            // This wraps a caller-owned connection and transaction. Dispose will dispose both of
-            // them, because objTransaction is set here.
+            // This wraps a caller-owned connection and transaction. Executes leave the connection
+            // open, because objTransaction is set here, and Dispose leaves both to the caller.
             this.objCommand = new System.Data.SqlClient.SqlCommand(commandText, connection, transaction) { CommandType = cmdType };
             this.objTransaction = transaction;
+            this.blnCallerConnection = true;
         }
 
         public SqlCommand(SqlTransaction transaction, string commandText, CommandType cmdType)
@@ -101,9 +106,9 @@ namespace Privovik.Data.SqlClient
 
         ~SqlCommand()
         {
-            // The finalizer closes any open connection before disposing, and swallows errors from
-            // the close.
-            if ((objCommand.Connection != null) && (objCommand.Connection.State != ConnectionState.Closed))
+            // The finalizer closes any open connection of its own before disposing, and swallows
+            // errors from the close.
+            if (!blnCallerConnection && (objCommand.Connection != null) && (objCommand.Connection.State != ConnectionState.Closed))
             {
                 try
                 {
@@ -119,20 +124,21 @@ namespace Privovik.Data.SqlClient
 
         public void Dispose()
         {
-            if (objTransaction != null)
+            if (objTransaction != null && !blnCallerConnection)
             {
                 objTransaction.Dispose();
             }
 
             if (objCommand != null)
             {
-                if (objCommand.Connection != null)
+                if (objCommand.Connection != null && !blnCallerConnection)
                 {
                     objCommand.Connection.Dispose();
                 }
 
                 objCommand.Dispose();
             }
+            GC.SuppressFinalize(this);
         }
 
         public virtual void SetConnectionString()

@@ -447,10 +447,11 @@ namespace Privovik.Data.SqlClient
             }
             catch
             {
-                // CommandText is restored only on failure. After success it holds the last batch.
+                // CommandText is restored on failure, and after success below.
                 CommandText = strInitialCommandText;
                 throw;
             }
+            CommandText = strInitialCommandText;
             if (objTransaction == null)
             {
                 Close();
@@ -576,10 +577,9 @@ namespace Privovik.Data.SqlClient
         {
             VerifyConnection();
 
-            // CloseConnection closes the connection when the reader closes, even inside a
-            // transaction. No row gives false. A DBNull in the first column makes GetBoolean
-            // throw.
-            using (SqlDataReader objReader = objCommand.ExecuteReader(CommandBehavior.CloseConnection))
+            // Outside a transaction, CloseConnection closes the connection when the reader closes.
+            // No row gives false. A DBNull in the first column makes GetBoolean throw.
+            using (SqlDataReader objReader = objCommand.ExecuteReader(this.objTransaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default))
             {
                 if (objReader.Read())
                 {
@@ -706,8 +706,8 @@ namespace Privovik.Data.SqlClient
         {
             VerifyConnection();
 
-            // SingleResult does not close the connection, and no Close follows here.
-            using (SqlDataReader objReader = objCommand.ExecuteReader(CommandBehavior.SingleResult))
+            // Outside a transaction, CloseConnection closes the connection when the reader closes.
+            using (SqlDataReader objReader = objCommand.ExecuteReader(this.objTransaction == null ? CommandBehavior.SingleResult | CommandBehavior.CloseConnection : CommandBehavior.SingleResult))
             {
                 if (objReader.Read() && !objReader.IsDBNull(0))
                 {
@@ -1430,8 +1430,9 @@ namespace Privovik.Data.SqlClient
 
         public static SqlDataReader ExecuteReader(string commandText, CommandType cmdType, params SqlParameter[] @params)
         {
+            // The connection closes with the reader, as no wrapper is left to close it.
             SqlCommand objCommand = new SqlCommand(commandText, cmdType, @params);
-            SqlDataReader objReader = objCommand.ExecuteReader();
+            SqlDataReader objReader = objCommand.ExecuteReader(CommandBehavior.CloseConnection);
             GC.SuppressFinalize(objCommand);
             return objReader;
         }

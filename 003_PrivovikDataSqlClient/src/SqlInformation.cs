@@ -311,7 +311,7 @@ namespace Privovik.Data.SqlClient
             {
                 // Without a schema, tables with the same name in different schemas all match, and
                 // their key columns are returned together.
-                sqlCommand.CommandText = "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE WHERE OBJECTPROPERTY(OBJECT_ID(CONSTRAINT_NAME), 'IsPrimaryKey') = 1 AND TABLE_NAME = '" + EscapeLiteral(Table) + "'" + (string.IsNullOrEmpty(Schema) ? "" : " AND TABLE_SCHEMA = '" + EscapeLiteral(Schema) + "'");
+                sqlCommand.CommandText = "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.KEY_COLUMN_USAGE WHERE OBJECTPROPERTY(OBJECT_ID(QUOTENAME(CONSTRAINT_SCHEMA) + '.' + QUOTENAME(CONSTRAINT_NAME)), 'IsPrimaryKey') = 1 AND TABLE_NAME = '" + EscapeLiteral(Table) + "'" + (string.IsNullOrEmpty(Schema) ? "" : " AND TABLE_SCHEMA = '" + EscapeLiteral(Schema) + "'");
                 if (!string.IsNullOrEmpty(Database))
                 {
                     sqlCommand.VerifyConnection();
@@ -327,8 +327,9 @@ namespace Privovik.Data.SqlClient
             {
                 // The enum name is inserted unquoted as the COLUMNPROPERTY property name. This
                 // relies on each ColumnProperty member being spelled exactly like a SQL Server
-                // property. Each row gives a table name and one of its matching column names.
-                sqlCommand.CommandText = "SELECT TABLE_NAME, COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE COLUMNPROPERTY(OBJECT_ID(TABLE_NAME), COLUMN_NAME, '" + Property.ToString() + "') = 1 ";
+                // property. Each row gives a table name and one of its matching column names, and
+                // the table's entry lists all of them, separated by commas.
+                sqlCommand.CommandText = "SELECT TABLE_NAME, COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE COLUMNPROPERTY(OBJECT_ID(QUOTENAME(TABLE_SCHEMA) + '.' + QUOTENAME(TABLE_NAME)), COLUMN_NAME, '" + Property.ToString() + "') = 1 ";
                 if (!string.IsNullOrEmpty(Schema))
                 {
                     sqlCommand.CommandText += " AND TABLE_SCHEMA = '" + EscapeLiteral(Schema) + "'";
@@ -338,7 +339,13 @@ namespace Privovik.Data.SqlClient
                     sqlCommand.VerifyConnection();
                     sqlCommand.Connection.ChangeDatabase(Database);
                 }
-                return sqlCommand.ExecuteDictionary<string, string>();
+                Dictionary<string, string> result = new Dictionary<string, string>();
+                foreach (DataRow row in sqlCommand.ExecuteDataTable().Rows)
+                {
+                    string table = (string)row[0];
+                    result[table] = result.ContainsKey(table) ? result[table] + ", " + row[1] : (string)row[1];
+                }
+                return result;
             }
         }
 
@@ -348,7 +355,7 @@ namespace Privovik.Data.SqlClient
             {
                 // Only columns whose property evaluates to 1 are returned. A column where the
                 // property is 0 or NULL is left out.
-                sqlCommand.CommandText = "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE COLUMNPROPERTY(OBJECT_ID(TABLE_NAME), COLUMN_NAME, '" + Property.ToString() + "') = 1 AND TABLE_NAME = '" + EscapeLiteral(Table) + "'";
+                sqlCommand.CommandText = "SELECT COLUMN_NAME FROM INFORMATION_SCHEMA.COLUMNS WHERE COLUMNPROPERTY(OBJECT_ID(QUOTENAME(TABLE_SCHEMA) + '.' + QUOTENAME(TABLE_NAME)), COLUMN_NAME, '" + Property.ToString() + "') = 1 AND TABLE_NAME = '" + EscapeLiteral(Table) + "'";
                 if (!string.IsNullOrEmpty(Schema))
                 {
                     sqlCommand.CommandText += " AND TABLE_SCHEMA = '" + EscapeLiteral(Schema) + "'";

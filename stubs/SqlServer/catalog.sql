@@ -22,9 +22,15 @@ CREATE OR REPLACE VIEW information_schema_tsql.columns AS
 CREATE OR REPLACE VIEW information_schema_tsql.key_column_usage AS
     SELECT * FROM information_schema.key_column_usage WHERE table_schema NOT IN ('pg_catalog', 'information_schema', 'information_schema_tsql', 'sys');
 
--- OBJECT_ID: a table or view, else a constraint; [bracketed] parts and case as T-SQL takes them.
+-- QUOTENAME, and T-SQL's + on strings, that the project's SQL builds a qualified name with.
+CREATE OR REPLACE FUNCTION sys.quotename(name text) RETURNS text LANGUAGE sql IMMUTABLE AS $$
+    SELECT '[' || replace(name, ']', ']]') || ']'
+$$;
+DO $$ BEGIN CREATE OPERATOR sys.+ (LEFTARG = text, RIGHTARG = text, FUNCTION = textcat); EXCEPTION WHEN duplicate_function THEN NULL; END $$;
+
+-- OBJECT_ID: a table or view, else a constraint; [bracketed] parts (]] for ]) and case as T-SQL takes them.
 CREATE OR REPLACE FUNCTION sys.object_id(object_name text) RETURNS oid LANGUAGE sql STABLE AS $$
-    SELECT coalesce(to_regclass(lower(regexp_replace(object_name, '\[((?:[^\]]|\]\])*)\]', '"\1"', 'g')))::oid,
+    SELECT coalesce(to_regclass(lower(replace(regexp_replace(replace(object_name, ']]', chr(1)), '\[([^\]]*)\]', '"\1"', 'g'), chr(1), ']')))::oid,
                     (SELECT min(oid) FROM pg_constraint WHERE lower(conname) = lower(object_name)))
 $$;
 

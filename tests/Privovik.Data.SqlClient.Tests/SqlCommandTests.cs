@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.Data.SqlClient;
+using System.Reflection;
 using System.Threading.Tasks;
 using Xunit;
 using SqlCommand = Privovik.Data.SqlClient.SqlCommand;
@@ -81,7 +82,7 @@ namespace Privovik.Data.SqlClient.Tests
                 objCommand.CommandText = "SELECT current_database()";
                 Assert.Equal("privovik_other", objCommand.ExecuteString());
             }
-            SqlConnectionStringBuilder objBuilder = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings[0].ConnectionString);
+            SqlConnectionStringBuilder objBuilder = new SqlConnectionStringBuilder(ConfigurationManager.ConnectionStrings["Privovik"].ConnectionString);
             using (SqlCommand objCommand = new SqlCommand(SqlCommand.ConnectionStringSource.Parameter, "Data Source={0};Initial Catalog={1};User ID=privovik;Password=privovik", objBuilder.DataSource, "privovik_other"))
             {
                 objCommand.CommandText = "SELECT [Value] FROM [Marker]";
@@ -263,11 +264,13 @@ namespace Privovik.Data.SqlClient.Tests
                 objCommand.BeginTransaction(IsolationLevel.Serializable);
                 objCommand.CommandText = "INSERT INTO [Transactions] VALUES (2)";
                 objCommand.ExecuteNonQuery();
+                objCommand.CommandText = "SELECT [Flag] FROM [Orders] WHERE [Id] = 1";
+                Assert.True(objCommand.ExecuteBoolean());
                 objCommand.Commit();
             }
             Assert.Equal(new[] { 2 }, SqlCommand.ExecuteArrayInt32("SELECT [Id] FROM [Transactions]", CommandType.Text));
 
-            using (SqlConnection objConnection = new SqlConnection(ConfigurationManager.ConnectionStrings[0].ConnectionString))
+            using (SqlConnection objConnection = new SqlConnection(ConfigurationManager.ConnectionStrings["Privovik"].ConnectionString))
             {
                 objConnection.Open();
                 SqlTransaction objTransaction = objConnection.BeginTransaction();
@@ -277,8 +280,16 @@ namespace Privovik.Data.SqlClient.Tests
                     objCommand.ExecuteNonQuery();
                     objCommand.Rollback();
                 }
+
+                // The caller's connection and transaction outlive the wrapper.
+                objTransaction = objConnection.BeginTransaction();
+                using (SqlCommand objCommand = new SqlCommand(objConnection, objTransaction, "INSERT INTO [Transactions] VALUES (4)", CommandType.Text))
+                {
+                    objCommand.ExecuteNonQuery();
+                }
+                objTransaction.Commit();
             }
-            Assert.Equal(1, SqlCommand.ExecuteInt32("SELECT count(*) FROM [Transactions]", CommandType.Text));
+            Assert.Equal(2, SqlCommand.ExecuteInt32("SELECT count(*) FROM [Transactions]", CommandType.Text));
         }
 
         [Fact]
@@ -298,6 +309,12 @@ namespace Privovik.Data.SqlClient.Tests
                 Assert.True(objReader.Read());
                 Assert.Equal("one", objReader.GetString(0));
             }
+            SqlDataReader objPlain = SqlCommand.ExecuteReader("SELECT [Name] FROM [Orders] WHERE [Id] = 2", CommandType.Text);
+            SqlConnection objReaderConnection = (SqlConnection)typeof(SqlDataReader).GetProperty("Connection", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(objPlain);
+            Assert.True(objPlain.Read());
+            Assert.Equal("two", objPlain.GetString(0));
+            objPlain.Close();
+            Assert.Equal(ConnectionState.Closed, objReaderConnection.State);
         }
 
         [Fact]

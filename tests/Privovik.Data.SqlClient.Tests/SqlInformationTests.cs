@@ -1,4 +1,5 @@
 using System.Data;
+using System.Linq;
 using Xunit;
 using SqlCommand = Privovik.Data.SqlClient.SqlCommand;
 
@@ -12,7 +13,8 @@ namespace Privovik.Data.SqlClient.Tests
         public CatalogFixture()
         {
             SqlCommand.ExecuteNonQuery(
-                "DROP TABLE IF EXISTS [Products], [Plain], [a]]b'c];" +
+                "DROP TABLE IF EXISTS [Products], [Plain], [a]]b'c], [Sales].[Stock]; CREATE SCHEMA IF NOT EXISTS [Sales];" +
+                "CREATE TABLE [Sales].[Stock] ([Ref] int GENERATED ALWAYS AS IDENTITY PRIMARY KEY, [Qty] int);" +
                 "CREATE TABLE [Products] ([Id] int GENERATED ALWAYS AS IDENTITY PRIMARY KEY, [Title] varchar(40) NOT NULL, [Note] text);" +
                 "CREATE TABLE [Plain] ([Code] int, [Label] varchar(10));" +
                 "CREATE TABLE [a]]b'c] ([x]]y] int, [Other] int);" +
@@ -92,6 +94,8 @@ namespace Privovik.Data.SqlClient.Tests
             Assert.Empty(SqlInformation.GetSpecificColumns(null, null, "products", SqlInformation.ColumnProperty.IsRowGuidCol));
             Assert.Equal("id", SqlInformation.GetSpecificColumns(null, "dbo", SqlInformation.ColumnProperty.IsIdentity)["products"]);
             Assert.Equal("id", SqlInformation.GetIdentityColumn(null, null, "products"));
+            Assert.Equal("ref", SqlInformation.GetIdentityColumn(null, "sales", "stock"));
+            Assert.Equal(new[] { "code", "label" }, SqlInformation.GetSpecificColumns(null, "dbo", SqlInformation.ColumnProperty.AllowsNull)["plain"].Split(", ").OrderBy(strName => strName));
             Assert.Null(SqlInformation.GetIdentityColumn(null, null, "plain"));
         }
     }
