@@ -101,8 +101,18 @@ namespace Privovik.Data.OleDbClient
 
         #region Configuración de la cadena de conexión
 
+        /// <summary>
+        /// Takes the first connection string of the application's own config file, not one
+        /// inherited from the machine-level configuration.
+        /// </summary>
         public virtual void SetConnectionString()
         {
+            foreach (System.Configuration.ConnectionStringSettings objSettings in System.Configuration.ConfigurationManager.ConnectionStrings)
+                if (objSettings.ElementInformation.IsPresent)
+                {
+                    ConnectionString = objSettings.ConnectionString;
+                    return;
+                }
             ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings[0].ConnectionString;
         }
 
@@ -360,7 +370,8 @@ namespace Privovik.Data.OleDbClient
         {
             VerifyConnection();
 
-            using (IDataReader dr = objCommand.ExecuteReader(CommandBehavior.CloseConnection))
+            // Outside a transaction, CloseConnection closes the connection when the reader closes.
+            using (IDataReader dr = objCommand.ExecuteReader(objTransaction == null ? CommandBehavior.CloseConnection : CommandBehavior.Default))
             {
                 // If there are no rows, this returns false. A NULL in the first column makes
                 // GetBoolean throw rather than return false.
@@ -424,14 +435,14 @@ namespace Privovik.Data.OleDbClient
             return Convert.ToInt32(ob);
         }
         /// <summary>
-        /// Uses SingleResult, not CloseConnection, and never calls Close. The connection stays open
-        /// after the call whether or not a transaction is active.
+        /// Uses SingleResult, and outside a transaction CloseConnection, so the connection closes
+        /// with the reader as the other helpers close it.
         /// </summary>
         public bool? ExecuteNBool()
         {
             VerifyConnection();
 
-            using (IDataReader dr = objCommand.ExecuteReader(CommandBehavior.SingleResult))
+            using (IDataReader dr = objCommand.ExecuteReader(objTransaction == null ? CommandBehavior.SingleResult | CommandBehavior.CloseConnection : CommandBehavior.SingleResult))
                 return (dr.Read() && !dr.IsDBNull(0)) ? (bool?)dr.GetBoolean(0) : null;
         }
         public int[] ExecuteArrayInt32()
@@ -530,9 +541,8 @@ namespace Privovik.Data.OleDbClient
 
             object ob = objCommand.ExecuteScalar();
             if (objTransaction == null) Close();
-            // A null result from ExecuteScalar, meaning no rows, throws here. A DBNull result
-            // returns the text of DBNull.Value instead of null.
-            return ob.ToString();
+            // No rows (a null result) and a SQL NULL (DBNull) both give null.
+            return (ob == null || ob == DBNull.Value) ? null : ob.ToString();
         }
         public string[] ExecuteArrayString()
         {
@@ -547,9 +557,11 @@ namespace Privovik.Data.OleDbClient
         {
             VerifyConnection();
 
-            OleDbDataReader drd = objCommand.ExecuteReader(CommandBehavior.CloseConnection);
+            // The connection is closed below, and only outside a transaction.
+            OleDbDataReader drd = objCommand.ExecuteReader();
             ArrayList arr = new ArrayList();
-            while (drd.Read()) { arr.Add(drd[0]); }
+            // A NULL is kept as null, which a string array can hold.
+            while (drd.Read()) { arr.Add(drd.IsDBNull(0) ? null : drd[0]); }
             drd.Close();
             if (objTransaction == null) Close();
             return arr;
@@ -587,8 +599,9 @@ namespace Privovik.Data.OleDbClient
 
         public static OleDbDataReader ExecuteReader(string CommandText, CommandType CmdType, params OleDbParameter[] Params)
         {
+            // The connection closes with the reader, as no wrapper is left to close it.
             OleDbCommand Comm = new OleDbCommand(CommandText, CmdType, Params);
-            OleDbDataReader drd = Comm.ExecuteReader();
+            OleDbDataReader drd = Comm.ExecuteReader(CommandBehavior.CloseConnection);
             GC.SuppressFinalize(Comm);
             return drd;
         }

@@ -43,7 +43,7 @@ namespace Privovik.Data.OleDbClient.Tests
 
         private static OleDbCommand Command(string strCommandText)
         {
-            return new OleDbCommand(ConfigurationManager.ConnectionStrings[0].ConnectionString, strCommandText);
+            return new OleDbCommand(ConfigurationManager.ConnectionStrings["Privovik"].ConnectionString, strCommandText);
         }
 
         #region Jobs
@@ -55,7 +55,7 @@ namespace Privovik.Data.OleDbClient.Tests
             {
                 Assert.Equal("privovik_other", objCommand.ExecuteString());
             }
-            using (OleDbCommand objCommand = new OleDbCommand(ConfigurationManager.ConnectionStrings[0].ConnectionString))
+            using (OleDbCommand objCommand = new OleDbCommand(ConfigurationManager.ConnectionStrings["Privovik"].ConnectionString))
             {
                 objCommand.CommandText = "SELECT current_database()";
                 Assert.Equal("privovik", objCommand.ExecuteString());
@@ -168,6 +168,10 @@ namespace Privovik.Data.OleDbClient.Tests
                 objCommand.BeginTransaction(IsolationLevel.Serializable);
                 objCommand.CommandText = "INSERT INTO ole_transactions VALUES (2)";
                 objCommand.ExecuteNonQuery();
+                objCommand.CommandText = "SELECT id = 2 FROM ole_transactions";
+                Assert.True(objCommand.ExecuteBoolean());
+                objCommand.CommandText = "SELECT id FROM ole_transactions";
+                Assert.Equal(new[] { 2 }, objCommand.ExecuteArrayInt32());
                 objCommand.Commit();
             }
             Assert.Equal(new[] { 2 }, OleDbCommand.ExecuteArrayInt32("SELECT id FROM ole_transactions", CommandType.Text));
@@ -223,6 +227,9 @@ namespace Privovik.Data.OleDbClient.Tests
             Assert.Null(OleDbCommand.ExecuteNInt32("SELECT qty" + NULLS, CommandType.Text));
             Assert.Null(OleDbCommand.ExecuteNBool("SELECT flag" + NULLS, CommandType.Text));
             Assert.Null(OleDbCommand.ExecuteBytes("SELECT data" + NULLS, CommandType.Text));
+            Assert.Null(OleDbCommand.ExecuteString("SELECT name" + NULLS, CommandType.Text));
+            Assert.Null(OleDbCommand.ExecuteString("SELECT name FROM ole_orders WHERE id < 0", CommandType.Text));
+            Assert.Equal(new[] { "one", "two", null }, OleDbCommand.ExecuteArrayString("SELECT name FROM ole_orders ORDER BY id", CommandType.Text));
             using (OleDbCommand objCommand = Command("SELECT day" + NULLS))
             {
                 Assert.Null(objCommand.ExecuteNDateTime());
