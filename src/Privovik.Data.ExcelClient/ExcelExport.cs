@@ -178,14 +178,13 @@ namespace Privovik.Data.ExcelClient
                 ExportSheet.CreateFreezePane(0, 1);
             // Start writing data below top row
             int RowIndex = 1;
-            var i = 1;
+            var sheetNumber = 1;
             var stylesMap = ProcessFormats();
-            var dataFormat = Workbook.CreateDataFormat();
-            ICellStyle dateTimeCellStyle;
-            var dateCellStyle = Workbook.CreateCellStyle();
-            dateCellStyle.DataFormat = 22;
-            dateTimeCellStyle = Workbook.CreateCellStyle();
-            dateTimeCellStyle.DataFormat = 14;
+            ICellStyle dateCellStyle;
+            var dateTimeCellStyle = Workbook.CreateCellStyle();
+            dateTimeCellStyle.DataFormat = 22;
+            dateCellStyle = Workbook.CreateCellStyle();
+            dateCellStyle.DataFormat = 14;
             // Per-column styles are looked up once by field name here, so the row loop only
             // indexes an array. A null entry means that column has no custom format.
             ICellStyle[] cellStyles = null;
@@ -204,12 +203,12 @@ namespace Privovik.Data.ExcelClient
                 // Check if we reached the Excel's maximum number of rows; if so, create a new sheet
                 if (RowIndex >= MAXIMUM_XLSX_NUMBER_OF_ROWS || RowIndex >= MAXIMUM_XLS_NUMBER_OF_ROWS && enuFormat == Format.XLS)
                 {
-                    i += 1;
+                    sheetNumber += 1;
                     // The new sheet gets a header in row 0, so data restarts at row 1.
                     RowIndex = 1;
                     // Create the export sheet with the default name + index, the name cut first so
                     // that the index stays
-                    var suffix = " - " + i.ToString();
+                    var suffix = " - " + sheetNumber.ToString();
                     var baseName = EscapeSheetName(SheetName);
                     ExportSheet = CreateExportSheetAndHeaderRow(ExportData, baseName.Substring(0, Math.Min(baseName.Length, MAXIMUM_SHEET_NAME_LENGTH - suffix.Length)) + suffix, HeaderRowStyle);
                 }
@@ -232,7 +231,7 @@ namespace Privovik.Data.ExcelClient
                         cell.SetCellType(CellType.Numeric);
                     }
                     else if (value is bool)
-                        cell.SetCellValue((((bool)value) == true) ? Resources.BoolTrue : Resources.BoolFalse);
+                        cell.SetCellValue(((bool)value) ? Resources.BoolTrue : Resources.BoolFalse);
                     else if (value is DateTime)
                     {
                         DateTime date = (DateTime)value;
@@ -240,9 +239,9 @@ namespace Privovik.Data.ExcelClient
                         // Values with a zero time of day and values with a time part get different
                         // built-in formats.
                         if (date.TimeOfDay.TotalSeconds == 0)
-                            cell.CellStyle = dateTimeCellStyle;
-                        else
                             cell.CellStyle = dateCellStyle;
+                        else
+                            cell.CellStyle = dateTimeCellStyle;
                     }
                     else if (value is TimeSpan)
                     {
@@ -258,7 +257,7 @@ namespace Privovik.Data.ExcelClient
                         eval.EvaluateInCell(cell);
                     }
                     else
-                        cell.SetCellValue((string)value.ToString());
+                        cell.SetCellValue(value.ToString());
                     // The custom column style is applied last, so it replaces any date style set
                     // above.
                     if (cellStyles != null && cellStyles[j] != null)
@@ -332,11 +331,10 @@ namespace Privovik.Data.ExcelClient
             //Create the hierarchy of formats
             var stylesMap = ProcessFormats();
 
-            var dataFormat = Workbook.CreateDataFormat();
-            var dateCellStyle = Workbook.CreateCellStyle();
-            dateCellStyle.DataFormat = 22;
             var dateTimeCellStyle = Workbook.CreateCellStyle();
-            dateTimeCellStyle.DataFormat = 14;
+            dateTimeCellStyle.DataFormat = 22;
+            var dateCellStyle = Workbook.CreateCellStyle();
+            dateCellStyle.DataFormat = 14;
             // Create the export sheet with the default name
             var ExportSheet = CreateExportSheetAndHeaderRow(ExportData, SheetName, HeaderRowStyle);
             if (FreezeHeaderRow)
@@ -345,7 +343,7 @@ namespace Privovik.Data.ExcelClient
             // Start writing data below top row
             int RowIndex = 1;
 
-            var i = 1;
+            var sheetNumber = 1;
             // The reader is used only to walk the rows, and it skips deleted rows. Values are read
             // through ExportData.Rows, at the position the reader has reached.
             using (var dr = ExportData.CreateDataReader())
@@ -361,34 +359,34 @@ namespace Privovik.Data.ExcelClient
                             cellStyles[j] = stylesMap[columnName];
                     }
                 }
-                // Starts at -1 so the first increment gives index 0, keeping rowIndex in step with
-                // the reader, which passes over deleted rows. It is separate from RowIndex, which
-                // resets on each new sheet.
-                var rowIndex = -1;
+                // Starts at -1 so the first increment gives index 0, keeping dataRowIndex in step
+                // with the reader, which passes over deleted rows. It is separate from RowIndex,
+                // which resets on each new sheet.
+                var dataRowIndex = -1;
                 while (dr.Read())
                 {
-                    rowIndex += 1;
-                    while (ExportData.Rows[rowIndex].RowState == DataRowState.Deleted)
-                        rowIndex += 1;
+                    dataRowIndex += 1;
+                    while (ExportData.Rows[dataRowIndex].RowState == DataRowState.Deleted)
+                        dataRowIndex += 1;
                     // Check if we reached the Excel's maximum number of rows; if so, create a new sheet
                     if (RowIndex >= MAXIMUM_XLSX_NUMBER_OF_ROWS || RowIndex >= MAXIMUM_XLS_NUMBER_OF_ROWS && enuFormat == Format.XLS)
                     {
-                        i += 1;
+                        sheetNumber += 1;
                         RowIndex = 1;
                         // Create the export sheet with the default name + index, the name cut first so
                         // that the index stays
-                        var suffix = " - " + i.ToString();
+                        var suffix = " - " + sheetNumber.ToString();
                         var baseName = EscapeSheetName(SheetName);
                         ExportSheet = CreateExportSheetAndHeaderRow(ExportData, baseName.Substring(0, Math.Min(baseName.Length, MAXIMUM_SHEET_NAME_LENGTH - suffix.Length)) + suffix, HeaderRowStyle);
                     }
                     var newRow = ExportSheet.CreateRow(RowIndex);
                     RowIndex += 1;
-                    var iRow = ExportData.Rows[rowIndex];
+                    var dataRow = ExportData.Rows[dataRowIndex];
                     // Create body rows accordingly
                     for (var j = 0; j < ExportData.Columns.Count; j++)
                     {
                         var cell = newRow.CreateCell(j);
-                        var value = iRow[j];
+                        var value = dataRow[j];
                         // Select proper type of value to write into the cell
                         if (value is double)
                         {
@@ -401,15 +399,15 @@ namespace Privovik.Data.ExcelClient
                             cell.SetCellType(CellType.Numeric);
                         }
                         else if (value is bool)
-                            cell.SetCellValue((((bool)value) == true) ? Resources.BoolTrue : Resources.BoolFalse);
+                            cell.SetCellValue(((bool)value) ? Resources.BoolTrue : Resources.BoolFalse);
                         else if (value is DateTime)
                         {
                             DateTime date = (DateTime)value;
                             cell.SetCellValue(date);
                             if (date.TimeOfDay.TotalSeconds == 0)
-                                cell.CellStyle = dateTimeCellStyle;
-                            else
                                 cell.CellStyle = dateCellStyle;
+                            else
+                                cell.CellStyle = dateTimeCellStyle;
                         }
                         else if (value is TimeSpan)
                         {
@@ -418,7 +416,7 @@ namespace Privovik.Data.ExcelClient
                             cell.SetCellValue(string.Format(@"{0:hh\:mm\:ss}", (TimeSpan)value));
                         }
                         else
-                            cell.SetCellValue((string)value.ToString());
+                            cell.SetCellValue(value.ToString());
                         if (cellStyles != null && cellStyles[j] != null)
                             cell.CellStyle = cellStyles[j];
                     }
