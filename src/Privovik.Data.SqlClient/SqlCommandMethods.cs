@@ -439,9 +439,9 @@ namespace Privovik.Data.SqlClient
             try
             {
                 // Empty pieces are dropped, so "A\nGO\n\nGO\nB" runs only "A", "\n" and "B".
-                foreach (String CommandText in strInitialCommandText.Split(separators, StringSplitOptions.RemoveEmptyEntries))
+                foreach (String strCommandText in strInitialCommandText.Split(separators, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    this.CommandText = CommandText;
+                    this.CommandText = strCommandText;
                     this.ExecuteNonQuery();
                 }
             }
