@@ -375,7 +375,7 @@ namespace Privovik.Data.OleDbClient
             {
                 // If there are no rows, this returns false. A NULL in the first column makes
                 // GetBoolean throw rather than return false.
-                if (dr.Read()) return (bool)dr.GetBoolean(0);
+                if (dr.Read()) return dr.GetBoolean(0);
                 return false;
             }
         }
